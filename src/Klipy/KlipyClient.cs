@@ -11,7 +11,10 @@ namespace Olive.Klipy;
 
 internal sealed class KlipyClient
 {
-	private const string BaseUrl = "https://api.klipy.com";
+	/// <summary>
+	/// KLIPY_BASE_URL points the client at another server, such as a local stand-in.
+	/// </summary>
+	private static readonly string BaseUrl = Environment.GetEnvironmentVariable("KLIPY_BASE_URL") ?? "https://api.klipy.com";
 
 	/// <summary>
 	/// One HttpClient is shared by all calls, and the 12-second timeout applies to each request.
