@@ -261,8 +261,9 @@ internal sealed class GifPickerPage : IDynamicListPage, INotifyItemsChanged, INo
 		// A resultCount of 0 sends no request and returns an empty list.
 		while (gifs.Count < resultCount)
 		{
-			// For example, a resultCount of 120 requests pages of 50, 50 and 20.
-			int perPage = Math.Min(KlipyMaxPageSize, resultCount - gifs.Count);
+			// Every page keeps one size, because page N starts after N - 1 pages of that size. For
+			// example, a resultCount of 120 requests three pages of 50 and keeps 20 of the last.
+			int perPage = Math.Min(KlipyMaxPageSize, resultCount);
 			KlipySearchResult response = await KlipyClient.SearchAsync(apiKey, search, page, perPage, cancellationToken)
 				.ConfigureAwait(false);
 
