@@ -80,15 +80,11 @@ namespace Microsoft.CommandPalette.Extensions
     public interface IIconInfo
     {
         IIconData Light { get; }
-
-        IIconData Dark { get; }
     }
 
     public interface ICommand
     {
         string Name { get; }
-
-        string Id { get; }
 
         IIconInfo? Icon { get; }
     }

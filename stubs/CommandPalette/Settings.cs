@@ -131,8 +131,6 @@ public sealed class Settings : ICommandSettings
     {
         public string Name => "Settings";
 
-        public string Id => string.Empty;
-
         public IIconInfo? Icon => null;
 
         public string Title => "Settings";

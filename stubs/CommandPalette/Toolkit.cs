@@ -10,8 +10,6 @@ public sealed class IconData(string icon) : IIconData
 public sealed class IconInfo(string icon) : IIconInfo
 {
     public IIconData Light { get; } = new IconData(icon);
-
-    public IIconData Dark => Light;
 }
 
 public static class IconHelpers
@@ -40,8 +38,6 @@ public sealed class CommandResult : ICommandResult
 public abstract class InvokableCommand : IInvokableCommand
 {
     public string Name { get; set; } = string.Empty;
-
-    public string Id { get; set; } = string.Empty;
 
     public IIconInfo? Icon { get; set; }
 
@@ -100,14 +96,12 @@ public sealed class StatusMessage : IStatusMessage
 /// </summary>
 public sealed class ToastStatusMessage(StatusMessage message)
 {
-    public StatusMessage Message { get; } = message;
-
     public int Duration { get; set; } = 2500;
 
     public void Show()
     {
-        ExtensionHost.Host?.ShowStatus(Message);
-        _ = Task.Delay(Duration).ContinueWith(_ => ExtensionHost.Host?.HideStatus(Message), TaskScheduler.Default);
+        ExtensionHost.Host?.ShowStatus(message);
+        _ = Task.Delay(Duration).ContinueWith(_ => ExtensionHost.Host?.HideStatus(message), TaskScheduler.Default);
     }
 }
 
