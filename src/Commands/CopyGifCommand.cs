@@ -34,7 +34,7 @@ internal sealed class CopyGifCommand : InvokableCommand
 
         // Not awaited. Invoke returns straight away so the palette can close or stay open while
         // the copy continues.
-        CopyAsync(closeAfterCopy, pasteAfterCopy);
+        _ = CopyAsync(closeAfterCopy, pasteAfterCopy);
 
         return closeAfterCopy
             ? CommandPalette.CommandResult.Dismiss()
